@@ -267,7 +267,7 @@ namespace UnityEngine
     {
         public Vector3 velocity;
         public bool useGravity = true;
-        public float mass = 1f;
+        public float mass;
         public float drag;
         public bool isKinematic;
     }
@@ -408,7 +408,6 @@ namespace UnityEngine
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {
-            if (other == this) return;
             _values.Clear();
             foreach (KeyValuePair<string, object> pair in other._values) _values[pair.Key] = pair.Value;
         }
