@@ -150,7 +150,7 @@ namespace BloodLab.Tests
             int sprayed = level.Near<BloodDroplet>().Length;
             bleeding.Value = false;
             bool enabled = BloodLabPreferences.EnableBleeding.Value;
-            Level.Run(0.02f);
+            Level.Run(0.01f);
             int wounds = Wounds.Length;
             perImpact.Value = 10;
             bleeding.Value = true;
