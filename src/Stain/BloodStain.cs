@@ -5,12 +5,12 @@ namespace BloodLab.Stain
     [MelonLoader.RegisterTypeInIl2Cpp]
     public class BloodStain : MonoBehaviour
     {
-        private static UnityEngine.Mesh _sharedQuadMesh;
-        private static UnityEngine.Shader _cachedShader;
+        private static Mesh _sharedQuadMesh;
+        private static Shader _cachedShader;
         private static bool _shaderResolved;
 
-        private UnityEngine.MeshRenderer _renderer;
-        private UnityEngine.MaterialPropertyBlock _propertyBlock;
+        private MeshRenderer _renderer;
+        private MaterialPropertyBlock _propertyBlock;
         private float _timer;
         private float _lifetime;
         private float _targetSize;
@@ -18,32 +18,32 @@ namespace BloodLab.Stain
 
         public BloodStain(System.IntPtr ptr) : base(ptr) { }
 
-        public UnityEngine.Vector3 WorldPosition => transform.position;
+        public Vector3 WorldPosition => transform.position;
 
         private void Awake()
         {
             EnsureSharedMesh();
 
-            UnityEngine.MeshFilter meshFilter = GetComponent<UnityEngine.MeshFilter>();
-            if (meshFilter == null) meshFilter = gameObject.AddComponent<UnityEngine.MeshFilter>();
+            MeshFilter meshFilter = GetComponent<MeshFilter>();
+            if (meshFilter == null) meshFilter = gameObject.AddComponent<MeshFilter>();
             meshFilter.sharedMesh = _sharedQuadMesh;
 
-            _renderer = GetComponent<UnityEngine.MeshRenderer>();
-            if (_renderer == null) _renderer = gameObject.AddComponent<UnityEngine.MeshRenderer>();
+            _renderer = GetComponent<MeshRenderer>();
+            if (_renderer == null) _renderer = gameObject.AddComponent<MeshRenderer>();
 
             _renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
             _renderer.receiveShadows = false;
 
-            UnityEngine.Shader shader = ResolveWorkingShader();
+            Shader shader = ResolveWorkingShader();
             if (shader != null)
             {
-                _renderer.sharedMaterial = new UnityEngine.Material(shader) { hideFlags = UnityEngine.HideFlags.HideAndDontSave };
+                _renderer.sharedMaterial = new Material(shader) { hideFlags = HideFlags.HideAndDontSave };
             }
 
-            _propertyBlock = new UnityEngine.MaterialPropertyBlock();
+            _propertyBlock = new MaterialPropertyBlock();
         }
 
-        public void PlaceOnGround(UnityEngine.Vector3 worldPosition, UnityEngine.Vector3 groundNormal, UnityEngine.Texture2D texture, float startSize)
+        public void PlaceOnGround(Vector3 worldPosition, Vector3 groundNormal, Texture2D texture, float startSize)
         {
             transform.SetParent(Blood.BloodEffectManager.RootTransform, true);
             transform.position = BloodLab.Utilities.SurfaceUtils.SafeOffset(worldPosition, groundNormal, 0.006f);
@@ -51,7 +51,7 @@ namespace BloodLab.Stain
 
             _visualSize = 0f;
             _targetSize = startSize;
-            transform.localScale = UnityEngine.Vector3.zero;
+            transform.localScale = Vector3.zero;
 
             if (texture != null && _renderer != null && _renderer.sharedMaterial != null)
             {
@@ -94,7 +94,7 @@ namespace BloodLab.Stain
             catch { }
         }
 
-        private static UnityEngine.Shader ResolveWorkingShader()
+        private static Shader ResolveWorkingShader()
         {
             if (_shaderResolved) return _cachedShader;
             _shaderResolved = true;
@@ -106,11 +106,11 @@ namespace BloodLab.Stain
 
             foreach (string name in candidates)
             {
-                UnityEngine.Shader s = UnityEngine.Shader.Find(name);
+                Shader s = Shader.Find(name);
                 if (s != null) { _cachedShader = s; return _cachedShader; }
             }
 
-            UnityEngine.Renderer anySprite = FindObjectOfType<UnityEngine.Renderer>();
+            Renderer anySprite = FindObjectOfType<Renderer>();
             if (anySprite != null && anySprite.sharedMaterial != null && anySprite.sharedMaterial.shader != null)
             {
                 _cachedShader = anySprite.sharedMaterial.shader;
@@ -125,16 +125,16 @@ namespace BloodLab.Stain
         {
             if (_sharedQuadMesh != null) return;
 
-            _sharedQuadMesh = new UnityEngine.Mesh { name = "BloodLab_StainQuadMesh", hideFlags = UnityEngine.HideFlags.HideAndDontSave };
-            _sharedQuadMesh.vertices = new UnityEngine.Vector3[]
+            _sharedQuadMesh = new Mesh { name = "BloodLab_StainQuadMesh", hideFlags = HideFlags.HideAndDontSave };
+            _sharedQuadMesh.vertices = new Vector3[]
             {
-                new UnityEngine.Vector3(-0.5f, -0.5f, 0f), new UnityEngine.Vector3(0.5f, -0.5f, 0f),
-                new UnityEngine.Vector3(0.5f, 0.5f, 0f), new UnityEngine.Vector3(-0.5f, 0.5f, 0f)
+                new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f),
+                new Vector3(0.5f, 0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f)
             };
-            _sharedQuadMesh.uv = new UnityEngine.Vector2[]
+            _sharedQuadMesh.uv = new Vector2[]
             {
-                new UnityEngine.Vector2(0, 0), new UnityEngine.Vector2(1, 0),
-                new UnityEngine.Vector2(1, 1), new UnityEngine.Vector2(0, 1)
+                new Vector2(0, 0), new Vector2(1, 0),
+                new Vector2(1, 1), new Vector2(0, 1)
             };
             _sharedQuadMesh.triangles = new int[] { 0, 2, 1, 0, 3, 2 };
             _sharedQuadMesh.RecalculateNormals();
