@@ -173,10 +173,10 @@ namespace BloodLab.Droplet
                 if (s != null) { _cachedShader = s; return _cachedShader; }
             }
 
-            Renderer anySprite = FindObjectOfType<Renderer>();
-            if (anySprite != null && anySprite.sharedMaterial != null && anySprite.sharedMaterial.shader != null)
+            Renderer anyRenderer = FindObjectOfType<Renderer>();
+            if (anyRenderer != null && anyRenderer.sharedMaterial != null && anyRenderer.sharedMaterial.shader != null)
             {
-                _cachedShader = anySprite.sharedMaterial.shader;
+                _cachedShader = anyRenderer.sharedMaterial.shader;
                 return _cachedShader;
             }
 
